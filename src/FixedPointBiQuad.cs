@@ -187,15 +187,15 @@ namespace FilterTools {
 		
 		public int Size {
 			get {
-				return GetSize(FractionalBitWidth, Length, 1);
+				return GetSize(BitWidth, Length / 3, 1);
 			}
 		}
 		
 		public int Clock {
 			get {
-				// Length is passed here, not the number of stages, e.g. two stages give 6 * 10 =
-				// 60.
-				return GetClock(Length);
+				// Length counts three per stage, so it is divided by three, e.g. two stages give
+				// 2 * 10 = 20.
+				return GetClock(Length / 3);
 			}
 		}
 		
@@ -215,11 +215,14 @@ namespace FilterTools {
 		}
 		
 		public FixedPointBiQuad(SerializationInfo oInfo, StreamingContext oContext) {
-			// Only the coefficients, scale and child are restored, under the same keys that
-			// GetObjectData writes.
+			// The coefficients, scale, widths and child are restored under the same keys that
+			// GetObjectData writes; the state z1, z2 starts from rest.
 			A = (long[])oInfo.GetValue("a", typeof(long[]));
 			B = (long[])oInfo.GetValue("b", typeof(long[]));
 			scale = oInfo.GetInt64("scale");
+			BitWidth = oInfo.GetInt32("bits");
+			FractionalBitWidth = oInfo.GetInt32("fractionalBits");
+			multiplier = new FixedPointMultiplier(BitWidth, FractionalBitWidth, true);
 			Child = (FixedPointBiQuad)oInfo.GetValue("child", typeof(FixedPointBiQuad));
 		}
 		
@@ -227,6 +230,8 @@ namespace FilterTools {
 			oInfo.AddValue("a", A, typeof(long[]));
 			oInfo.AddValue("b", B, typeof(long[]));
 			oInfo.AddValue("scale", scale);
+			oInfo.AddValue("bits", bitWidth);
+			oInfo.AddValue("fractionalBits", FractionalBitWidth);
 			oInfo.AddValue("child", Child, typeof(FixedPointBiQuad));
 		}
 	}

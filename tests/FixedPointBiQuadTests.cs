@@ -80,7 +80,7 @@ namespace FilterTools.Tests {
 			Assert.True(FixedPointBiQuad.GetSize(16, 3, 1) > one);
 			Assert.Equal(2 * (one - FixedPointBiQuad.SizeController), FixedPointBiQuad.GetSize(16, 2, 2) - FixedPointBiQuad.SizeController);
 			Assert.True(filter.Size > FixedPointBiQuad.SizeController);
-			Assert.Equal(60, filter.Clock);
+			Assert.Equal(20, filter.Clock);
 		}
 
 		[Fact]
@@ -114,6 +114,9 @@ namespace FilterTools.Tests {
 			Assert.Equal(filter.Child.ACoeff, restored.Child.ACoeff);
 			Assert.Equal(filter.Child.BCoeff, restored.Child.BCoeff);
 			Assert.Null(restored.Child.Child);
+			long output = Cascade().GetOutput(One);
+			Assert.NotEqual(0, output);
+			Assert.Equal(output, restored.GetOutput(One));
 		}
 	}
 }
