@@ -83,8 +83,7 @@ namespace FilterTools {
 			// Each stage is a transposed direct-form-II section: h uses the old z2 before z2 is
 			// overwritten, and z2 uses the old z1 before z1 is updated. A[0] is not read. The
 			// checked sums throw OverflowException if a long overflows.
-			long x = input;
-			long o = Multiply(x, scale);
+			long o = Multiply(input, scale);
 			long h = checked(Multiply(o, B[0]) + z2);
 			z2    =  checked(z1 + Multiply(B[1], o)  - Multiply(A[1], h));
 			z1    =  checked(     Multiply(B[2], o)  - Multiply(A[2], h));
@@ -115,7 +114,7 @@ namespace FilterTools {
 			// MemberwiseClone copies z1 and z2 but shares the A and B arrays and the multiplier.
 			// When Children is false, the clone is a single stage with no child.
 			FixedPointBiQuad clone = MemberwiseClone() as FixedPointBiQuad;
-			if (clone.Child != null && Children != false)
+			if (clone.Child != null && Children)
 				clone.Child = Child.Clone() as FixedPointBiQuad;
 			else
 				clone.Child = null;
@@ -175,7 +174,7 @@ namespace FilterTools {
 		private double square(double x) { return x * x; }
 
 		public override string ToString() {
-			return String.Format("Fixed-Point Biquad");
+			return "Fixed-Point Biquad";
 		}
 		
 		public void Load(long Value) {
@@ -200,13 +199,12 @@ namespace FilterTools {
 		}
 		
 		public static int GetSize(int BitWidth, int BiquadCount, int channels = 1) {
-			int bitwidth = BitWidth;
-			int Size = FixedPoint.SizeSignedMultiplier(bitwidth) + FixedPoint.SizeClippedAdder(bitwidth)
+			int Size = FixedPoint.SizeSignedMultiplier(BitWidth) + FixedPoint.SizeClippedAdder(BitWidth)
 				+ ((BitWidth * 2292) - 15552);
 			// The RAM term is sized at twice the bit width, with 8 words per biquad, and then
 			// halved.
-			int Size2 = (FixedPoint.SizeSynthesizedRAM(BitWidth*2, 8 * BiquadCount)) / 2;
-			return ((Size) + (Size2)) * channels + SizeController;
+			int Size2 = FixedPoint.SizeSynthesizedRAM(BitWidth*2, 8 * BiquadCount) / 2;
+			return (Size + Size2) * channels + SizeController;
 		}
 		
 		public static int GetClock(int BiQuadCount) {
