@@ -21,13 +21,13 @@ namespace FilterTools {
 		/// output is amplitude times linear gain, with no decibel conversion.
 		/// </summary>
 		public double[] ApplyWeightingFunction(double[] f, double[] amplitude) {
-			double[] amp_dB = new double[amplitude.Length];
+			double[] weighted = new double[amplitude.Length];
 
 			for (int i = 0; i < amplitude.Length; i++) {
-				amp_dB[i] = amplitude[i] * evalFunction(f[i]);
+				weighted[i] = amplitude[i] * evalFunction(f[i]);
 			}
 
-			return amp_dB;
+			return weighted;
 		}
 
 		/// <summary>
